@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using Autodesk.Revit;
 using Autodesk.Revit.DB;
 
-using Autodesk.Revit.DB.Visual;
 using System.Xml;
 
 namespace RevitDWFExport

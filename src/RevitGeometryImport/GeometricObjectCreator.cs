@@ -8,9 +8,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB.Visual;
 using Winforms = System.Windows.Forms;
-using Autodesk.Revit.UI.Selection;
 using RevitValnevoPlugin;
 using System.Xml;
 
@@ -445,6 +443,7 @@ namespace RevitGeometryImport
                     name = g.ToString();
                 }
                 _logWriter.WriteLine("   WARNING: '" + oldName + "' is not a valid Revit Object name, replacing by '" + name + "'");
+                _stats.nameChanged++;
             }
             return name;
         }

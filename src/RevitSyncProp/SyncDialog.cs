@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.Drawing;
 using System.Windows.Forms;
 
 using Autodesk.Revit.DB;

@@ -350,13 +350,13 @@ namespace RevitSyncProp
                 List<object> parameters = new List<object>();
                 // Each query returns six values per row; the last column is a constant dtype code,
                 // so rows from all seven tables can share one flat list and one loop below.
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,bValue,Created,Updated," + (int)dtype.DBool + " FROM PropertyBool ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dateValue,Created,Updated," + (int)dtype.DString + " FROM PropertyDate ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dtValue,Created,Updated," + (int)dtype.DString + " FROM PropertyDateTime ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dValue,Created,Updated," + (int)dtype.DDouble + " FROM PropertyDouble ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,lValue,Created,Updated," + (int)dtype.DInteger + " FROM PropertyLong ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,sValue,Created,Updated," + (int)dtype.DString + " FROM PropertyString ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,uValue,Created,Updated," + (int)dtype.DURI + " FROM PropertyURI ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,bValue,Created,Updated," + (int)dtype.isBool + " FROM PropertyBool ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dateValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDate ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dtValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDateTime ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dValue,Created,Updated," + (int)dtype.isDouble + " FROM PropertyDouble ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,lValue,Created,Updated," + (int)dtype.isInt + " FROM PropertyLong ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,sValue,Created,Updated," + (int)dtype.isString + " FROM PropertyString ORDER BY TypeID;"));
+                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,uValue,Created,Updated," + (int)dtype.isURI + " FROM PropertyURI ORDER BY TypeID;"));
 
                 int ParamsFetched = parameters.Count;
                 // The maximum counts flat values, not rows, so the loop adds 6 per row; rows with
