@@ -26,6 +26,12 @@ namespace RevitHost
             manifest.Load(args[0]);
             XmlNode addIn = manifest.SelectSingleNode("/RevitAddIns/AddIn");
             string assemblyPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[0])), addIn["Assembly"].InnerText);
+            // As Revit does, the add-in's own folder is searched for the assemblies it depends on.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string dll = Path.Combine(Path.GetDirectoryName(assemblyPath), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(dll) ? Assembly.LoadFrom(dll) : null;
+            };
             Assembly assembly = Assembly.LoadFrom(assemblyPath);
 
             var app = new Autodesk.Revit.ApplicationServices.Application();
