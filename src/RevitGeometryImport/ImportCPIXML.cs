@@ -252,6 +252,8 @@ namespace RevitGeometryImport
                         if( currentObj % 10 == 0) 
                             Application.DoEvents();
                     }
+                    // give the session its shared parameter file back
+                    param.Dispose();
                     int nrCreatedMaterials = 0;
                     if(materialCreator != null)
                     {
