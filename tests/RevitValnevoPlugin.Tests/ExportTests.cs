@@ -147,9 +147,8 @@ namespace RevitValnevoPlugin.Tests
             var boxes = RunExport(m, f =>
             {
                 ChooseFile(f, dwfx);
-                var cancel = new System.Windows.Forms.Timer { Interval = 1 };
-                cancel.Tick += (s, e) => { cancel.Dispose(); Ui.Control<Button>(f, "buttonCancel").PerformClick(); };
-                cancel.Start();
+                // Posted now, the click is taken at the export's first message pump.
+                f.BeginInvoke((Action)(() => Ui.Control<Button>(f, "buttonCancel").PerformClick()));
                 Ui.Control<Button>(f, "buttonOK").PerformClick();
                 progress = Ui.Control<Label>(f, "labelProgress").Text;
                 okAfter = Ui.Control<Button>(f, "buttonOK").Enabled;
