@@ -26,6 +26,13 @@ namespace RevitHost
             manifest.Load(args[0]);
             XmlNode addIn = manifest.SelectSingleNode("/RevitAddIns/AddIn");
             string assemblyPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[0])), addIn["Assembly"].InnerText);
+            // As Revit does, an assembly the add-in asks for is taken from the add-in's folder by name,
+            // whatever version was asked for (e.g. the resource reader named in its .resources).
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string dll = Path.Combine(Path.GetDirectoryName(assemblyPath), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(dll) ? Assembly.LoadFrom(dll) : null;
+            };
             Assembly assembly = Assembly.LoadFrom(assemblyPath);
 
             var app = new Autodesk.Revit.ApplicationServices.Application();
