@@ -100,12 +100,15 @@ namespace Autodesk.Revit.DB
         public WorksetTable GetWorksetTable() { return Worksets; }
 
         /// <summary>Opens the family of a loaded family for editing: its family parameters are those of the
-        /// host instances' parameters that nested instances' parameters are associated with.</summary>
+        /// host instances' parameters that nested instances' parameters are associated with. As in Revit, the
+        /// associated parameters belong to the family document's own nested instances (copies of the project's,
+        /// with their symbols), placed in the family's coordinates: relative to the host instance's point.</summary>
         public Document EditFamily(Family family)
         {
             var famDoc = new Document();
             famDoc.FamilyManagerOfFamily = new FamilyManager();
             var byHost = new Dictionary<Definition, FamilyParameter>();
+            var copies = new Dictionary<Element, Element>();
             foreach (Element e in Elements.Values)
                 foreach (Parameter p in e.OwnParameters.Where(p => p.AssociatedWith != null))
                 {
@@ -117,7 +120,23 @@ namespace Autodesk.Revit.DB
                         byHost[d] = new FamilyParameter(d);
                         famDoc.FamilyManagerOfFamily.Parameters.List.Add(byHost[d]);
                     }
-                    byHost[d].AssociatedParameters.Insert(p);
+                    var nested = (FamilyInstance)e;
+                    FamilySymbol symbol = nested.Symbol;
+                    if (symbol != null && !copies.ContainsKey(symbol))
+                        copies[symbol] = famDoc.Add(new FamilySymbol { Name = symbol.Name, Category = symbol.Category, FamilyId = symbol.FamilyId, Box = symbol.Box });
+                    if (!copies.ContainsKey(e))
+                    {
+                        var point = e.Location as LocationPoint;
+                        var origin = host.Location as LocationPoint;
+                        copies[e] = famDoc.Add(new FamilyInstance
+                        {
+                            Name = e.Name, Category = e.Category, TypeId = symbol == null ? ElementId.InvalidElementId : copies[symbol].Id,
+                            Location = point == null ? null : new LocationPoint { Point = origin == null ? point.Point : point.Point - origin.Point }
+                        });
+                    }
+                    var inFamily = new Parameter(copies[e], p.Definition) { IsReadOnly = p.IsReadOnly, Value = p.Value, ValueSet = p.ValueSet };
+                    copies[e].OwnParameters.Add(inFamily);
+                    byHost[d].AssociatedParameters.Insert(inFamily);
                 }
             return famDoc;
         }
