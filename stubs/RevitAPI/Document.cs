@@ -27,13 +27,11 @@ namespace Autodesk.Revit.DB
         }
 
         public string PathName { get; internal set; } = "";
-        public string Title { get { return Path.GetFileNameWithoutExtension(PathName); } }
         public View ActiveView { get; set; }
         public SiteLocation SiteLocation { get; internal set; }
         public BindingMap ParameterBindings { get; private set; }
         public Settings Settings { get; private set; }
         public Creation.Document Create { get; private set; }
-        public bool IsFamilyDocument { get { return FamilyManagerOfFamily != null; } }
         public FamilyManager FamilyManager { get { return FamilyManagerOfFamily; } }
 
         public ProjectLocationSet ProjectLocations
@@ -166,13 +164,11 @@ namespace Autodesk.Revit.DB
         }
 
         public void Save() { ModelFile.Save(this, PathName); }
-        public void SaveAs(string path) { PathName = path; ModelFile.Save(this, path); }
     }
 
     public class ProjectLocationSet : IEnumerable<ProjectLocation>
     {
         internal List<ProjectLocation> List = new List<ProjectLocation>();
-        public int Size { get { return List.Count; } }
         public IEnumerator<ProjectLocation> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -180,7 +176,6 @@ namespace Autodesk.Revit.DB
     public class PhaseArray : IEnumerable<Phase>
     {
         internal List<Phase> List = new List<Phase>();
-        public int Size { get { return List.Count; } }
         public IEnumerator<Phase> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -189,19 +184,11 @@ namespace Autodesk.Revit.DB
     {
         List<View> _list = new List<View>();
         public bool Insert(View v) { if (_list.Contains(v)) return false; _list.Add(v); return true; }
-        public int Size { get { return _list.Count; } }
         public IEnumerator<View> GetEnumerator() { return _list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class ElementSet : IEnumerable<Element>
-    {
-        List<Element> _list = new List<Element>();
-        public bool Insert(Element e) { if (_list.Contains(e)) return false; _list.Add(e); return true; }
-        public int Size { get { return _list.Count; } }
-        public IEnumerator<Element> GetEnumerator() { return _list.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
+    public class ElementSet { }
 
     public class DWFExportOptions
     {
@@ -276,7 +263,6 @@ namespace Autodesk.Revit.DB
             _doc.Journal.RemoveRange(_mark, _doc.Journal.Count - _mark);
             return _status = TransactionStatus.RolledBack;
         }
-        public TransactionStatus GetStatus() { return _status; }
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
     }
 

@@ -21,7 +21,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(XYZ a, double d) { return d * a; }
         public static XYZ operator /(XYZ a, double d) { return new XYZ(a.X / d, a.Y / d, a.Z / d); }
         public XYZ Subtract(XYZ other) { return this - other; }
-        public XYZ Add(XYZ other) { return this + other; }
         public XYZ CrossProduct(XYZ v) { return new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X); }
         public double DotProduct(XYZ v) { return X * v.X + Y * v.Y + Z * v.Z; }
         public double GetLength() { return Math.Sqrt(DotProduct(this)); }
@@ -39,10 +38,7 @@ namespace Autodesk.Revit.DB
 
     public abstract class GeometryObject { }
 
-    public class Options
-    {
-        public bool ComputeReferences { get; set; }
-    }
+    public class Options { }
 
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     {

@@ -96,8 +96,6 @@ namespace Autodesk.Revit.DB
     {
         List<Parameter> _list = new List<Parameter>();
         public bool Insert(Parameter p) { if (_list.Contains(p)) return false; _list.Add(p); return true; }
-        public int Size { get { return _list.Count; } }
-        public bool IsEmpty { get { return _list.Count == 0; } }
         public IEnumerator<Parameter> GetEnumerator() { return _list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -144,20 +142,15 @@ namespace Autodesk.Revit.DB
         public DefinitionGroups Groups { get; private set; }
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         DefinitionFile _file;
-        List<DefinitionGroup> _list = new List<DefinitionGroup>();
         internal DefinitionGroups(DefinitionFile file) { _file = file; }
         public DefinitionGroup Create(string name)
         {
-            var g = new DefinitionGroup(_file, name);
-            _list.Add(g);
-            File.AppendAllText(_file.Filename, "GROUP\t" + _list.Count + "\t" + name + Environment.NewLine);
-            return g;
+            File.AppendAllText(_file.Filename, "GROUP\t" + name + Environment.NewLine);
+            return new DefinitionGroup(_file, name);
         }
-        public IEnumerator<DefinitionGroup> GetEnumerator() { return _list.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class DefinitionGroup
@@ -167,21 +160,17 @@ namespace Autodesk.Revit.DB
         public Definitions Definitions { get; private set; }
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         DefinitionFile _file;
         DefinitionGroup _group;
-        List<Definition> _list = new List<Definition>();
         internal Definitions(DefinitionFile file, DefinitionGroup group) { _file = file; _group = group; }
         public Definition Create(ExternalDefinitionCreationOptions options)
         {
             var d = new ExternalDefinition(options.Name, options.Type) { Visible = options.Visible };
-            _list.Add(d);
             File.AppendAllText(_file.Filename, "PARAM\t" + d.GUID + "\t" + d.Name + "\t" + d.ParameterType + "\t" + _group.Name + Environment.NewLine);
             return d;
         }
-        public IEnumerator<Definition> GetEnumerator() { return _list.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class CategorySet : IEnumerable<Category>
@@ -189,7 +178,6 @@ namespace Autodesk.Revit.DB
         List<Category> _list = new List<Category>();
         public bool Insert(Category c) { if (_list.Contains(c)) return false; _list.Add(c); return true; }
         public bool Contains(Category c) { return _list.Contains(c); }
-        public int Size { get { return _list.Count; } }
         public IEnumerator<Category> GetEnumerator() { return _list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -221,7 +209,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public int Size { get { return Entries.Count; } }
         public DefinitionBindingMapIterator ForwardIterator() { return new DefinitionBindingMapIterator(Entries); }
     }
 
@@ -233,7 +220,6 @@ namespace Autodesk.Revit.DB
         public void Reset() { _pos = -1; }
         public bool MoveNext() { return ++_pos < _entries.Count; }
         public Definition Key { get { return _entries[_pos].Definition; } }
-        public object Current { get { return _entries[_pos].Binding; } }
     }
 
     public class FamilyManager
@@ -245,7 +231,6 @@ namespace Autodesk.Revit.DB
     public class FamilyParameterSet : IEnumerable<FamilyParameter>
     {
         internal List<FamilyParameter> List = new List<FamilyParameter>();
-        public int Size { get { return List.Count; } }
         public IEnumerator<FamilyParameter> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

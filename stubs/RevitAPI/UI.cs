@@ -14,7 +14,6 @@ namespace Autodesk.Revit.ApplicationServices
         Dictionary<string, DefinitionFile> _sharedFiles = new Dictionary<string, DefinitionFile>();
         public Application() { Create = new Creation.Application(); }
         public string VersionName { get { return "Revit API stand-in 2020"; } }
-        public string VersionNumber { get { return "2020"; } }
         public string VersionBuild { get { return "20200101_0000(x64)"; } }
         public Creation.Application Create { get; private set; }
         public string SharedParametersFilename { get; set; } = "";
