@@ -30,6 +30,7 @@ namespace RevitDWFExport
             ui.labelVersion.Text = cleanedUpVersion;
             // Show Dialog
             ui.ShowDialog();
+            ui.Dispose();
             // Reports success however the dialog was closed.
             return Result.Succeeded;
         }

@@ -170,8 +170,7 @@ namespace RevitDWFExport
             //Get hash code for the props
             int hashProperty = typeID.GetHashCode();
             int hashObj = objID.GetHashCode();
-            // GetHashCode throws when propertyValue is null, although Equals accepts a null value.
-            int hashCode = propertyValue.GetHashCode();
+            int hashCode = propertyValue == null ? 0 : propertyValue.GetHashCode();
 
             //Calculate the hash code for the object.
             return hashProperty ^ hashObj ^ hashCode;

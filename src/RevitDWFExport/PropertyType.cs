@@ -215,7 +215,7 @@ namespace RevitDWFExport
                 case DisplayUnitType.DUT_GENERAL: ret = ""; break;
                 case DisplayUnitType.DUT_WATTS_PER_SQUARE_METER_KELVIN: ret = "Watt/(m2*K)"; break;
                 case DisplayUnitType.DUT_SQUARE_METER_KELVIN_PER_WATT: ret = "m2*K/Watt"; break;
-                case DisplayUnitType.DUT_BTUS_PER_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT: ret = "Watt/(m2*K)"; break;
+                case DisplayUnitType.DUT_BTUS_PER_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT: ret = "BTU/(h*ft2*F)"; break;
                 case DisplayUnitType.DUT_KILOJOULES_PER_KELVIN: ret = "kJ/K"; break;
                 case DisplayUnitType.DUT_SQUARE_CENTIMETERS_PER_METER: ret = "cm2/m"; break;
                 default: ret = dut.ToString(); break;

@@ -22,49 +22,50 @@ namespace RevitDWFExport
         {
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
-            XmlWriter writer = XmlWriter.Create(filename, settings);
-            writer.WriteStartDocument();
-
-            writer.WriteStartElement("pXML");
-            // "##" separates the date from the time in this stamp, e.g. "2020.01.31##14:05:09".
-            writer.WriteAttributeString("written", DateTime.Now.ToString("yyyy.MM.dd##HH:mm:ss"));
-            writer.WriteAttributeString("user", System.Environment.UserName);
-            writer.WriteAttributeString("version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
-
-            writer.WriteStartElement("projectSection");
-            writeXmlLocations(writer, document);
-            writer.WriteEndElement();
-
-            writer.WriteStartElement("elementSection");
-            writeXmlMaterials(writer, materialDict);
-            writer.WriteEndElement();
-
-            writer.WriteStartElement("propertySection");
-
-            writer.WriteStartElement("pTypeList");
-            foreach(KeyValuePair<string, PropertyType> entry in propertyTypeDict)
+            using (XmlWriter writer = XmlWriter.Create(filename, settings))
             {
-                writeXmlPropertyType(writer, document, entry.Value);
+                writer.WriteStartDocument();
+
+                writer.WriteStartElement("pXML");
+                // "##" separates the date from the time in this stamp, e.g. "2020.01.31##14:05:09".
+                writer.WriteAttributeString("written", DateTime.Now.ToString("yyyy.MM.dd##HH:mm:ss"));
+                writer.WriteAttributeString("user", System.Environment.UserName);
+                writer.WriteAttributeString("version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
+
+                writer.WriteStartElement("projectSection");
+                writeXmlLocations(writer, document);
+                writer.WriteEndElement();
+
+                writer.WriteStartElement("elementSection");
+                writeXmlMaterials(writer, materialDict);
+                writer.WriteEndElement();
+
+                writer.WriteStartElement("propertySection");
+
+                writer.WriteStartElement("pTypeList");
+                foreach(KeyValuePair<string, PropertyType> entry in propertyTypeDict)
+                {
+                    writeXmlPropertyType(writer, document, entry.Value);
+                }
+                writer.WriteEndElement();
+
+                // Values refer to the type ids written in pTypeList just above through their typeID
+                // attribute.
+                writer.WriteStartElement("pList");
+                foreach (Property p in propertyList)
+                {
+                    writeXmlProperty(writer, document, p);
+                }
+                writer.WriteEndElement(); // </pList>
+
+                writer.WriteEndElement(); // </propertySection>
+
+                // Closes the pXML root element.
+                writer.WriteEndElement();
+
+                writer.WriteEndDocument();
+                writer.Flush();
             }
-            writer.WriteEndElement();
-
-            // Values refer to the type ids written in pTypeList just above through their typeID
-            // attribute.
-            writer.WriteStartElement("pList");
-            foreach (Property p in propertyList)
-            {
-                writeXmlProperty(writer, document, p);
-            }
-            writer.WriteEndElement(); // </pList>
-
-            writer.WriteEndElement(); // </propertySection>
-
-            // Closes the pXML root element.
-            writer.WriteEndElement();
-
-            writer.WriteEndDocument();
-            writer.Flush();
-            writer.Close();
         }
 
         private static void writeXmlPropertyType(XmlWriter writer , Document document, PropertyType propertyType) {
@@ -89,14 +90,15 @@ namespace RevitDWFExport
         private static void writeXmlProperty(XmlWriter writer, Document document, Property property)
         {
             // Empty values are skipped completely, so no empty p elements are written.
-            if ( property.propertyValue.Length == 0 )
+            if ( string.IsNullOrEmpty(property.propertyValue) )
             {
                 return;
             }
             writer.WriteStartElement("p");
             writer.WriteAttributeString("objID", property.objID.ToString());
             writer.WriteAttributeString("typeID", property.typeID.ToString());
-            writer.WriteValue(property.propertyValue);
+            // Control characters that XML 1.0 forbids are replaced by "###", as ParameterToString does.
+            writer.WriteValue(System.Text.RegularExpressions.Regex.Replace(property.propertyValue, @"[\u0000-\u0008\u000B\u000C\u000E-\u001F]", "###"));
             writer.WriteEndElement(); //closes p
         }
 
@@ -109,7 +111,7 @@ namespace RevitDWFExport
                 writer.WriteStartElement("material");
                 writer.WriteAttributeString("ID", element.Id.ToString());
                 writer.WriteAttributeString("GUID", RevitValnevoPlugin.Utility.UniqueID_to_GUID(element.UniqueId));
-                writer.WriteAttributeString("name", element.Name);
+                writer.WriteAttributeString("name", System.Text.RegularExpressions.Regex.Replace(element.Name, @"[\u0000-\u0008\u000B\u000C\u000E-\u001F]", ""));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();

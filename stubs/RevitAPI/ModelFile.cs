@@ -168,7 +168,7 @@ namespace Autodesk.Revit.DB
 
         internal static void Save(Document doc, string path)
         {
-            var settings = new XmlWriterSettings { Indent = true };
+            var settings = new XmlWriterSettings { Indent = true, CheckCharacters = false };
             using (XmlWriter w = XmlWriter.Create(path, settings))
             {
                 w.WriteStartElement("model");

@@ -276,6 +276,7 @@ namespace Autodesk.Revit.DB
                 case DisplayUnitType.DUT_DECIMAL_DEGREES: return value * 180.0 / Math.PI;
                 case DisplayUnitType.DUT_KILOGRAMS_MASS: return value;
                 case DisplayUnitType.DUT_METERS: return value * 0.3048;
+                case DisplayUnitType.DUT_BTUS_PER_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT: return value / 5.678263;
                 default: throw new Exceptions.ArgumentException("No conversion for " + unit);
             }
         }

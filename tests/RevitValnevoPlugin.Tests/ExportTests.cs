@@ -178,6 +178,7 @@ namespace RevitValnevoPlugin.Tests
                 new { type = "Volume", unit = "DUT_LITERS", value = "1", expected = 28.31684, code = "lt" },
                 new { type = "Angle", unit = "DUT_DECIMAL_DEGREES", value = Math.PI.ToString("R", Inv), expected = 180.0, code = "DUT_DECIMAL_DEGREES" },
                 new { type = "Number", unit = "DUT_PERCENTAGE", value = "50", expected = 50.0, code = "%" },
+                new { type = "Number", unit = "DUT_BTUS_PER_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT", value = "5.678263", expected = 1.0, code = "BTU/(h*ft2*F)" },
             };
             var m = new TestModel(Walls(31, "", string.Concat(cases.Select((c, i) =>
                 E.Param("U" + i, c.type, c.value, "unit=\"" + c.unit + "\" group=\"PG_DIMENSIONS\"")))
@@ -236,6 +237,8 @@ namespace RevitValnevoPlugin.Tests
                 Assert.Equal("1,5", value("Text"));
             }
             finally { Thread.CurrentThread.CurrentCulture = old; }
+            // A property without a value can be hashed, as Equals takes it.
+            Assert.Equal(new Property().GetHashCode(), new Property().GetHashCode());
         }
 
         [Fact]
@@ -243,8 +246,8 @@ namespace RevitValnevoPlugin.Tests
         {
             var m = new TestModel(E.Element(11, "View3D", "name=\"{3D}\" category=\"OST_Views\"")
                 + E.Element(20, "Material", "name=\"Concrete\" category=\"OST_Materials\"")
-                + E.Element(21, "Material", "name=\"Glass\" category=\"OST_Materials\"")
-                + E.Element(50, "GroupType", "name=\"Pair\" category=\"OST_IOSModelGroups\"")
+                + E.Element(21, "Material", "name=\"Gl&#1;ass\" category=\"OST_Materials\"")
+                + E.Element(50, "GroupType", "name=\"Pa&#1;ir\" category=\"OST_IOSModelGroups\"")
                 + E.Element(51, "Group", "category=\"OST_IOSModelGroups\" type=\"50\"")
                 + Walls(31, "materials=\"20\" group=\"51\"") + Walls(32, "materials=\"20 21\"") + Walls(33, "materials=\"99\"") + Walls(34, ""));
             string file = Path.Combine(m.Dir, "out.pxml");
@@ -253,7 +256,8 @@ namespace RevitValnevoPlugin.Tests
             XmlDocument x = Load(file);
             var w = Enumerable.Range(31, 4).Select(i => Props(x, i)).ToList();
 
-            Assert.Equal(new[] { "Concrete", "20", E.UniqueId(51), "51", "Pair" },
+            // Control characters in names are not written: XML 1.0 forbids them.
+            Assert.Equal(new[] { "Concrete", "20", E.UniqueId(51), "51", "Pa###ir" },
                 new[] { w[0]["cpMaterial"], w[0]["cpRevitMaterials"], w[0]["cpGroupId"], w[0]["cpGroupIdInt"], w[0]["cpGroupName"] });
             Assert.Equal(new[] { "2-Materials", "20;21" }, new[] { w[1]["cpMaterial"], w[1]["cpRevitMaterials"] });
             Assert.Equal("InvalidMaterialID(99)", w[2]["cpMaterial"]);
@@ -261,6 +265,7 @@ namespace RevitValnevoPlugin.Tests
             Assert.DoesNotContain(w.Skip(1).SelectMany(p => p.Keys), k => k.StartsWith("cpGroup"));
             // Each material is listed once, however many elements use it.
             Assert.Equal(new[] { "20", "21" }, x.SelectNodes("//materialList/material/@ID").Cast<XmlNode>().Select(a => a.Value));
+            Assert.Equal(new[] { "Concrete", "Glass" }, x.SelectNodes("//materialList/material/@name").Cast<XmlNode>().Select(a => a.Value));
         }
     }
 }
