@@ -39,9 +39,7 @@ namespace RevitValnevoPlugin
             // The file is overwritten on each call, and the call throws if c:\temp does not exist.
             using (StreamWriter outputFile = new StreamWriter(@"c:\temp\Output.txt", false))
             {
-                // The header uses a comma before UniqueID, but the rows use semicolons. The second
-                // column holds the manufacturer, not the family.
-                outputFile.WriteLine("Category;Family;Type;ID,UniqueID");
+                outputFile.WriteLine("Category;Manufacturer;Type;ID;UniqueID");
                 foreach (Element e in collector.ToElements())
                 {
                    

@@ -213,8 +213,7 @@ namespace RevitValnevoPlugin
                 case "yd":
                     return value * 3;
                 case "in":
-                    // Uses a rounded 1/12, so 12 in gives 0.9999996 ft, not exactly 1.
-                    return value * 0.0833333;
+                    return value / 12;
                 case "mi":
                     return value * 5280;
                 default:
