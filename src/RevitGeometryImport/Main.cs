@@ -28,6 +28,7 @@ namespace RevitGeometryImport
             ui.labelVersion.Text = cleanedUpVersion;
             // Show Dialog
             ui.ShowDialog();
+            ui.Dispose();
             // Reports success however the dialog was closed.
             return Result.Succeeded;
         }

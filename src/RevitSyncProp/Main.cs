@@ -25,6 +25,7 @@ namespace RevitSyncProp
 
             // Modal; all work happens inside the dialog, and the command always reports success.
             sync.ShowDialog();
+            sync.Dispose();
 
 			return Result.Succeeded;
 		}
