@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
         public WorksetTable GetWorksetTable() { return Worksets; }
 
         /// <summary>Opens the family of a loaded family for editing: its family parameters are those of the
-        /// host instances' parameters that nested instances' parameters are associated with. As in Revit, the
+        /// host instances' (or their types') parameters that nested instances' parameters are associated with. As in Revit, the
         /// associated parameters belong to the family document's own nested instances (copies of the project's,
         /// with their symbols), placed in the family's coordinates: relative to the host instance's point.</summary>
         public Document EditFamily(Family family)
@@ -110,7 +110,8 @@ namespace Autodesk.Revit.DB
             foreach (Element e in Elements.Values)
                 foreach (Parameter p in e.OwnParameters.Where(p => p.AssociatedWith != null))
                 {
-                    var host = p.AssociatedWith.Element as FamilyInstance;
+                    var host = (FamilyInstance)e;
+                    while (host.SuperComponent is FamilyInstance) host = (FamilyInstance)host.SuperComponent;
                     if (host == null || host.Symbol == null || host.Symbol.FamilyId != family.Id) continue;
                     Definition d = p.AssociatedWith.Definition;
                     if (!byHost.ContainsKey(d))
@@ -164,6 +165,7 @@ namespace Autodesk.Revit.DB
         }
 
         public void Save() { ModelFile.Save(this, PathName); }
+        public bool Close(bool saveModified) { return true; }
     }
 
     public class ProjectLocationSet : IEnumerable<ProjectLocation>

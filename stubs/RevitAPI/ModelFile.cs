@@ -103,7 +103,7 @@ namespace Autodesk.Revit.DB
             {
                 var top = (FamilyInstance)a.Key.Element;
                 while (top.SuperComponent is FamilyInstance) top = (FamilyInstance)top.SuperComponent;
-                a.Key.AssociatedWith = top.LookupParameter(a.Value);
+                a.Key.AssociatedWith = top.LookupParameter(a.Value) ?? top.Symbol.LookupParameter(a.Value);
             }
             doc.SiteLocation = doc.Elements.Values.OfType<SiteLocation>().FirstOrDefault();
             doc.ActiveView = doc.GetElement(Id(Attr(root, "activeView"))) as View;
