@@ -75,7 +75,7 @@ namespace RevitSyncProp
 
         /// <summary>
         /// Returns false for a missing file, an unrecognised extension or a read failure;
-        /// _syncFileName is only set on success.
+        /// _syncFileName and the file type are only set on success.
         /// </summary>
         public bool loadFile(string filename)
         {
@@ -86,27 +86,28 @@ namespace RevitSyncProp
             }
 
             // determine file type by extension
+            SyncFileType syncFileType;
             switch (Path.GetExtension(filename))
             {
                 // The extension match is case-sensitive, so ".XML" or ".Db" ends up as Unknown and
                 // the load fails.
                 case ".db":
-                    _syncFileType = SyncFileType.Database;
+                    syncFileType = SyncFileType.Database;
                     break;
                 case ".xml":
-                    _syncFileType = SyncFileType.Xml;
+                    syncFileType = SyncFileType.Xml;
                     break;
                 case ".json":
-                    _syncFileType = SyncFileType.Json;
+                    syncFileType = SyncFileType.Json;
                     break;
                 default:
-                    _syncFileType = SyncFileType.Unknown;
+                    syncFileType = SyncFileType.Unknown;
                     break;
             }
 
-            // Cleared before every load so type ids from an earlier file cannot give datatypes to
-            // a new file's properties.
-            _typeMapping.Clear();
+            // A new mapping for every load, so type ids from an earlier file cannot give datatypes to
+            // a new file's properties; it replaces the old one only when the load succeeds.
+            Dictionary<string, string> typeMapping = new Dictionary<string, string>();
             
             // this is the desite data we will try to put into the UI so the user can select what we should synchronize
             // they are stored as triples <typeId><name><datatype>, so
@@ -116,7 +117,7 @@ namespace RevitSyncProp
             List<object> Triples = new List<object>();
 
             // reading is handled different, depending on file type
-            if (_syncFileType == SyncFileType.Database)
+            if (syncFileType == SyncFileType.Database)
             {
                 SQLiteReader sqliteReader;
                 sqliteReader = new SQLiteReader(filename);
@@ -137,7 +138,7 @@ namespace RevitSyncProp
                 // this line.
                 sqliteReader.Dispose();
             }
-            else if (_syncFileType == SyncFileType.Xml)
+            else if (syncFileType == SyncFileType.Xml)
             {
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.CloseInput = true;
@@ -165,12 +166,12 @@ namespace RevitSyncProp
                             Triples.Add(propTypeName);
                             Triples.Add(propTypeType);
                             //there is no guarantee that the we find all mappings defined in properties. to make sure we find all of them
-                            _typeMapping.Add(propTypeIdStr, propTypeType);
+                            typeMapping.Add(propTypeIdStr, propTypeType);
                         }
                     }
                 }
             }
-            else if (_syncFileType == SyncFileType.Json)
+            else if (syncFileType == SyncFileType.Json)
             {
                 // (ensures that the right encoding (ANSI, codepage 1252) will be used) 
                 using (StreamReader sr = new StreamReader(filename, Encoding.GetEncoding(1252)))
@@ -183,20 +184,22 @@ namespace RevitSyncProp
                     // be deserialized.
                     jsc.MaxJsonLength = Int32.MaxValue;
 
+                    DesitePropertyJsonExport jsonDict;
                     try
                     {
-                        _jsonDict = jsc.Deserialize<DesitePropertyJsonExport>(jsonString);
+                        jsonDict = jsc.Deserialize<DesitePropertyJsonExport>(jsonString);
                     }
                     catch (Exception ex)
                     {
                         TaskDialog.Show("JSON Parse Error", "Error reading the JSON file.\nIt may be damaged, too large, or it was not created by valnevo DESITE MD.");
                         return false;
                     }
-                    if (_jsonDict == null || _jsonDict.proptypes == null || _jsonDict.proptypes.Count == 0)
+                    if (jsonDict == null || jsonDict.proptypes == null || jsonDict.proptypes.Count == 0)
                     {
                         TaskDialog.Show("JSON Parser", "No Property Types found in the JSON file.");
                         return false;
                     }
+                    _jsonDict = jsonDict;
 
                     foreach (KeyValuePair<string, PropertyType> proptype in _jsonDict.proptypes)
                     {
@@ -205,7 +208,7 @@ namespace RevitSyncProp
                         Triples.Add(proptype.Value.type);
                         // Dictionary.Add throws on a repeated key, so duplicate type ids end the
                         // load with an exception.
-                        _typeMapping.Add(proptype.Key, proptype.Value.type);
+                        typeMapping.Add(proptype.Key, proptype.Value.type);
                     }
 
                     //NOTE: part 2 properties might be loaded later; see code that handles syncfiletype JSON
@@ -264,6 +267,8 @@ namespace RevitSyncProp
             }
 
             _syncFileName = filename;
+            _syncFileType = syncFileType;
+            _typeMapping = typeMapping;
             return true;
         }
 

@@ -294,6 +294,22 @@ namespace RevitValnevoPlugin.Tests
         }
 
         [Fact]
+        public void AFailedLoadKeepsTheFileLoadedBefore()
+        {
+            var m = new TestModel(Walls);
+            string json = m.File_("export.json", "{\"proptypes\":{\"12\":{\"name\":\"FireRating\",\"type\":\"xs:string\"}}," +
+                "\"domains\":{\"geometry\":[{\"ID\":\"" + UniqueId(31) + "\",\"12\":\"F90\"}]}}");
+            string output = Run(m, d =>
+            {
+                Load(d, json);
+                foreach (string f in new[] { m.File_("other.json", "{}"), m.File_("bad.json", "x"), m.File_("export.txt", "") }) Load(d, f);
+                Ok(d);
+            });
+            Assert.Equal("F90", m.Value(31, "FireRating"));
+            Assert.DoesNotContain("type conversions", output);
+        }
+
+        [Fact]
         public void ConfigReadsLegacyAttributesAndImportsAnotherModelsSettingsWithoutDatabaseOrDates()
         {
             var m = new TestModel(Walls);
