@@ -902,13 +902,14 @@ if (!groupTypeIsUnique)
                         // parameter associated with the nested one.
                         IList<Parameter> paramList = arrInst.GetParameters(assocParam.Definition.Name);
 
-                        // An ambiguous name is skipped, so paramList[0] below is only reached with
-                        // a count of at most one. A count of zero would throw.
+                        // An ambiguous name is skipped, and so is a name the top-level instance does
+                        // not have, e.g. a type parameter, so paramList[0] below always exists.
                         if (paramList.Count > 1)
                         {
                             _logWriter.WriteLine("ERROR: '" + record.tr.nameRevit + "' on element '" + record.fInst.Name + " (" + record.fInst.Id + ")' is ambiguous!");
                             continue;
                         }
+                        if (paramList.Count == 0) continue;
 
                         Parameter assocProxyParam = paramList[0];
                         using (TransactionGroup transactionGroup2 = new TransactionGroup(doc))

@@ -241,7 +241,7 @@ namespace RevitValnevoPlugin.Tests
         {
             var m = new TestModel(
                 Element(40, "Family", "name=\"Door Family\"") +
-                Element(41, "FamilySymbol", "name=\"Door 90x210\" category=\"OST_Doors\" family=\"40\" bbox=\"0 0 0 3 0.5 7\"") +
+                Element(41, "FamilySymbol", "name=\"Door 90x210\" category=\"OST_Doors\" family=\"40\" bbox=\"0 0 0 3 0.5 7\"", Param("Door Finish", "Text", "white")) +
                 Element(42, "FamilyInstance", "name=\"Door 1\" category=\"OST_Doors\" type=\"41\" point=\"10 0 0\" bbox=\"10 0 0 13 0.5 7\"",
                     Param("Handle Finish", "Text", "steel")) +
                 Element(43, "Family", "name=\"Handle Family\"") +
@@ -250,13 +250,17 @@ namespace RevitValnevoPlugin.Tests
                     Param("Handle Finish", "Text", "steel", "readonly=\"true\" associated=\"Handle Finish\"")) +
                 // A second handle elsewhere in the door, whose parameter no host parameter drives.
                 Element(46, "FamilyInstance", "name=\"Handle 2\" category=\"OST_Doors\" type=\"44\" superComponent=\"42\" point=\"10.5 0 3.5\"",
-                    Param("Handle Finish", "Text", "steel", "readonly=\"true\"")));
-            string xml = Xml(m, "Handle Finish", 45, 46);
+                    Param("Handle Finish", "Text", "steel", "readonly=\"true\"")) +
+                // A third, driven by a type parameter of the door.
+                Element(47, "FamilyInstance", "name=\"Handle 3\" category=\"OST_Doors\" type=\"44\" superComponent=\"42\" point=\"11.5 0 3.5\"",
+                    Param("Handle Finish", "Text", "steel", "readonly=\"true\" associated=\"Door Finish\"")));
+            string xml = Xml(m, "Handle Finish", 45, 46, 47);
             string output = Run(m, d => { Load(d, xml); Ok(d); });
 
             Assert.Equal("v45", m.Value(45, "Handle Finish"));
             Assert.Equal("v45", m.Value(42, "Handle Finish"));
             Assert.Equal("steel", m.Value(46, "Handle Finish"));
+            Assert.Equal("steel", m.Value(47, "Handle Finish"));
             Assert.Contains("1 associated parameter(s) written.", output);
             Assert.Contains("no writeable associated parameter could be found", output);
         }
