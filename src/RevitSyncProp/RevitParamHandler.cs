@@ -567,7 +567,7 @@ namespace RevitSyncProp
                         {
                             paramConcatenatedUpdateTime = prec[prind].updated;
                         }
-                        if (!prec[prind].value.Equals(prec[prind + 1].value))
+                        if (!object.Equals(prec[prind].value, prec[prind + 1].value))
                         {
                             // A differing value only raises the flag when it would actually be
                             // written, that is when sync checking is off or the run is newer than
@@ -603,7 +603,7 @@ namespace RevitSyncProp
                         // and joins the rest with " | ". For example, {"A","B"} gives "A | B".
                         if (concatenatedStringSet.Count > 0)
                         {
-                            concatenatedStringSet.Add(prec[prind].value.ToString());
+                            concatenatedStringSet.Add(Convert.ToString(prec[prind].value));
                             String s = "";
                             foreach (string value_string in concatenatedStringSet)
                             {
@@ -628,7 +628,10 @@ namespace RevitSyncProp
                         else
                         {
                             value = prec[prind].value;
-                            paramConcatenatedUpdateTime = prec[prind].updated;
+                            if (prec[prind].updated > paramConcatenatedUpdateTime)
+                            {
+                                paramConcatenatedUpdateTime = prec[prind].updated;
+                            }
                         }
                         // The run's newest update time decides the skip. If it is not newer than
                         // the type's last sync date, nothing is written.

@@ -400,6 +400,23 @@ namespace RevitValnevoPlugin.Tests
         }
 
         [Fact]
+        public void UpdateElementTakesARunsNewestTimeAndANullLastValue()
+        {
+            var m = new TestModel(Walls);
+            RevitParamHandler h = Handler(m);
+            var flags = new ErrorFlags();
+            var selected = new Hashtable { { 1, Type(1, "FireRating", Autodesk.Revit.DB.ParameterType.Text) },
+                { 2, Type(2, "Width", Autodesk.Revit.DB.ParameterType.Length, "xs:double") } };
+            var table = new Dictionary<string, List<ParameterRecord>> { { "0", new List<ParameterRecord> {
+                Value(1, "A", 2023), Value(1, null, 2021), Value(2, 1.0, 2023, dtype.isDouble), Value(2, 2.0, 2021, dtype.isDouble) } } };
+
+            Assert.Equal(3, h.updateElement(m.Doc, m.Get(31), new List<object> { UniqueId(31), 0 }, table, selected, true, false, ref flags));
+            Assert.Equal("A", m.Value(31, "FireRating"));
+            Assert.Equal(2.0 * 3.2808399, m.Get(31).LookupParameter("Width").AsDouble(), 9);
+            h.Dispose();
+        }
+
+        [Fact]
         public void ValuesAreConvertedToTheRevitParameterType()
         {
             var m = new TestModel(Element(20, "Material", "name=\"Concrete\" category=\"OST_Materials\""));
