@@ -1030,8 +1030,9 @@ if (!groupTypeIsUnique)
                             String symbolName = "No";
                             String boundingBox = "No";
                             FamilyInstance assocInst = assocParam.Element as FamilyInstance;
-                            // Here assocInst is used without a null check, unlike in
-                            // handleDelayedFamilyInstanceParameters.
+                            // An association on an element that is no family instance, e.g. an
+                            // extrusion's material, has no symbol to compare.
+                            if (assocInst == null) continue;
                             if (mainInst.Symbol.Name == assocInst.Symbol.Name)
                             {
                                 symbolName = mainInst.Symbol.Name;
