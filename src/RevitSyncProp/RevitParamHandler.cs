@@ -894,6 +894,7 @@ if (!groupTypeIsUnique)
                     {
                         _logWriter.WriteLine("ERROR: '" + record.tr.nameRevit + "', " + "value '" + record.pvalue + "' NOT written to element '" + record.fInst.Name + " (" + record.fInst.Id + ")' - Read-Only and no associated Family Parameter found!");
                         errorFlags.readOnly = true;
+                        famDoc.Close(false);
                         continue;
                     }
 
@@ -961,6 +962,7 @@ if (!groupTypeIsUnique)
                             }
                         }
                     }
+                    famDoc.Close(false);
 
                     if (!success) 
                     {
@@ -1050,6 +1052,7 @@ if (!groupTypeIsUnique)
                     }
                 }
             }
+            famDoc.Close(false);
 
             TaskDialog overView = new TaskDialog("Parameter associations");
             overView.MainContent = s.ToString();
