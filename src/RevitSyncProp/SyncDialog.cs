@@ -87,7 +87,7 @@ namespace RevitSyncProp
             }
 
             // OK stays disabled for an empty grid, since there would be nothing to write.
-            if (dataGridView1.Rows.Count > 0) buttonOK.Enabled = true;
+            buttonOK.Enabled = dataGridView1.Rows.Count > 0;
         }
 
         private void buttonBrowseFileDb_Click(object sender, EventArgs e)
