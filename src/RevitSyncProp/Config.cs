@@ -65,7 +65,8 @@ namespace RevitSyncProp
 
 			if (!File.Exists(configFn)) { return false; }
 
-			XmlReader reader = XmlReader.Create(configFn);
+			// Read whole, so that no exception below leaves the config file open.
+			XmlReader reader = XmlReader.Create(new MemoryStream(File.ReadAllBytes(configFn)));
 			int inConfig = 0;
 			int matching = 0;
 			while (reader.Read())

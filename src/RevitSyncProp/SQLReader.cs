@@ -61,24 +61,24 @@ namespace RevitSyncProp
         /// </summary>
         public List<object> sendListQuery(string cmd)
         {
-            SQLiteCommand command = new SQLiteCommand(connection);
-            command.CommandText = cmd;
-            SQLiteDataReader r = command.ExecuteReader();
-
-            List<object> retList = new List<object>();
-
-            while (r.Read())
+            using (SQLiteCommand command = new SQLiteCommand(connection))
             {
-                for (int i = 0; i < r.FieldCount; i++)
+                command.CommandText = cmd;
+                using (SQLiteDataReader r = command.ExecuteReader())
                 {
-                    if(!r.IsDBNull(i)) retList.Add(r.GetValue(i));
-                    else retList.Add(null);
+                    List<object> retList = new List<object>();
+
+                    while (r.Read())
+                    {
+                        for (int i = 0; i < r.FieldCount; i++)
+                        {
+                            if(!r.IsDBNull(i)) retList.Add(r.GetValue(i));
+                            else retList.Add(null);
+                        }
+                    }
+                    return retList;
                 }
             }
-            r.Close();
-            r.Dispose();
-            command.Dispose();
-            return retList;
         }
     }
 }

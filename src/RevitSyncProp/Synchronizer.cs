@@ -131,11 +131,10 @@ namespace RevitSyncProp
                 catch
                 {
                     TaskDialog.Show("DB Error", "Error reading the database file.\nIt may be damaged or it was not created by valnevo DESITE MD.");
+                    sqliteReader.Dispose();
                     return false;
                 }
 
-                // Skipped when the query throws, because the method returns from the catch before
-                // this line.
                 sqliteReader.Dispose();
             }
             else if (syncFileType == SyncFileType.Xml)
@@ -143,10 +142,11 @@ namespace RevitSyncProp
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.CloseInput = true;
 
-                var reader = XmlReader.Create(filename, settings);
-
-                _xmlDocument = new XmlDocument();
-                _xmlDocument.Load(reader);
+                using (var reader = XmlReader.Create(filename, settings))
+                {
+                    _xmlDocument = new XmlDocument();
+                    _xmlDocument.Load(reader);
+                }
 
                 XmlNode repository = _xmlDocument.DocumentElement.SelectSingleNode("repository");
                 if (repository != null)
@@ -350,63 +350,69 @@ namespace RevitSyncProp
             if (_syncFileType == SyncFileType.Database)
             {
                 SQLiteReader sqliteReader = new SQLiteReader(this._syncFileName);
-                attObjectList = sqliteReader.sendListQuery("SELECT ObjID, ObjIndex FROM ObjID_ObjIndex;");
-
-                List<object> parameters = new List<object>();
-                // Each query returns six values per row; the last column is a constant dtype code,
-                // so rows from all seven tables can share one flat list and one loop below.
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,bValue,Created,Updated," + (int)dtype.isBool + " FROM PropertyBool ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dateValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDate ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dtValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDateTime ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dValue,Created,Updated," + (int)dtype.isDouble + " FROM PropertyDouble ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,lValue,Created,Updated," + (int)dtype.isInt + " FROM PropertyLong ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,sValue,Created,Updated," + (int)dtype.isString + " FROM PropertyString ORDER BY TypeID;"));
-                parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,uValue,Created,Updated," + (int)dtype.isURI + " FROM PropertyURI ORDER BY TypeID;"));
-
-                int ParamsFetched = parameters.Count;
-                // The maximum counts flat values, not rows, so the loop adds 6 per row; rows with
-                // a null value skip that step, so the bar stops short of full.
-                progressBar.Maximum = ParamsFetched;
-                progressBar.Value = 0;
-                progressBar.Visible = true;
-
-                for (int i = 0; i < parameters.Count; i += 6)
+                try
                 {
-                    object value = parameters[i + 2];
-                    if (value == null)
-                        continue;
+                    attObjectList = sqliteReader.sendListQuery("SELECT ObjID, ObjIndex FROM ObjID_ObjIndex;");
 
-                    ParameterRecord pr = new ParameterRecord();
-                    pr.value = value;
-                    pr.typeId = Convert.ToInt32(parameters[i + 1]);
-                    string s_created;
-                    string s_updated;
-                    s_created = parameters[i + 3].ToString();
-                    s_updated = null;
-                    if (parameters[i + 4] != null)
-                        s_updated = parameters[i + 4].ToString();
-                    // If there is no Updated timestamp, Created is used instead; for example
-                    // Created "2020-01-01" with Updated null gives pr.updated = 2020-01-01.
-                    if (string.IsNullOrEmpty(s_updated))
-                        pr.updated = Convert.ToDateTime(s_created);
-                    else
-                        pr.updated = Convert.ToDateTime(s_updated);
-                    pr.type = (dtype)Convert.ToInt32(parameters[i + 5]);
+                    List<object> parameters = new List<object>();
+                    // Each query returns six values per row; the last column is a constant dtype code,
+                    // so rows from all seven tables can share one flat list and one loop below.
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,bValue,Created,Updated," + (int)dtype.isBool + " FROM PropertyBool ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dateValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDate ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dtValue,Created,Updated," + (int)dtype.isString + " FROM PropertyDateTime ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,dValue,Created,Updated," + (int)dtype.isDouble + " FROM PropertyDouble ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,lValue,Created,Updated," + (int)dtype.isInt + " FROM PropertyLong ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,sValue,Created,Updated," + (int)dtype.isString + " FROM PropertyString ORDER BY TypeID;"));
+                    parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,uValue,Created,Updated," + (int)dtype.isURI + " FROM PropertyURI ORDER BY TypeID;"));
 
-                    // assign parameter to its element
-                    string ObjectID = Convert.ToString(parameters[i]);
-                    if (!objectIDs.ContainsKey(ObjectID))
+                    int ParamsFetched = parameters.Count;
+                    // The maximum counts flat values, not rows, so the loop adds 6 per row; rows with
+                    // a null value skip that step, so the bar stops short of full.
+                    progressBar.Maximum = ParamsFetched;
+                    progressBar.Value = 0;
+                    progressBar.Visible = true;
+
+                    for (int i = 0; i < parameters.Count; i += 6)
                     {
-                        objectIDs.Add(ObjectID, new List<ParameterRecord>());
+                        object value = parameters[i + 2];
+                        if (value == null)
+                            continue;
+
+                        ParameterRecord pr = new ParameterRecord();
+                        pr.value = value;
+                        pr.typeId = Convert.ToInt32(parameters[i + 1]);
+                        string s_created;
+                        string s_updated;
+                        s_created = parameters[i + 3].ToString();
+                        s_updated = null;
+                        if (parameters[i + 4] != null)
+                            s_updated = parameters[i + 4].ToString();
+                        // If there is no Updated timestamp, Created is used instead; for example
+                        // Created "2020-01-01" with Updated null gives pr.updated = 2020-01-01.
+                        if (string.IsNullOrEmpty(s_updated))
+                            pr.updated = Convert.ToDateTime(s_created);
+                        else
+                            pr.updated = Convert.ToDateTime(s_updated);
+                        pr.type = (dtype)Convert.ToInt32(parameters[i + 5]);
+
+                        // assign parameter to its element
+                        string ObjectID = Convert.ToString(parameters[i]);
+                        if (!objectIDs.ContainsKey(ObjectID))
+                        {
+                            objectIDs.Add(ObjectID, new List<ParameterRecord>());
+                        }
+
+                        objectIDs[ObjectID].Add(pr);
+
+                        progressBar.Value = progressBar.Value + 6;
                     }
 
-                    objectIDs[ObjectID].Add(pr);
-
-                    progressBar.Value = progressBar.Value + 6;
+                    progressBar.Visible = false;
                 }
-
-                progressBar.Visible = false;
-                sqliteReader.Dispose();
+                finally
+                {
+                    sqliteReader.Dispose();
+                }
             }
             else if (_syncFileType == SyncFileType.Xml)
             {
