@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 
@@ -44,9 +45,9 @@ namespace RevitSyncProp
                 writer.WriteAttributeString("asRevitParamType", rec.typeRevit.ToString());
                 // Written as 0 or 1, which XmlConvert.ToBoolean reads back on load.
                 writer.WriteAttributeString("synchronize", System.Convert.ToInt32(rec.synchronize).ToString());
-                // Written in the current culture; it is read back with Convert.ToDateTime, so the
-                // culture must match when loading.
-                writer.WriteAttributeString("lastSynchronized", rec.lastSyncDate.ToString());
+                // Written in the invariant culture, so a config can be read on a machine with
+                // another culture.
+                writer.WriteAttributeString("lastSynchronized", rec.lastSyncDate.ToString(CultureInfo.InvariantCulture));
                 writer.WriteValue(rec.nameDesite);
                 writer.WriteEndElement();
             }
@@ -142,7 +143,9 @@ namespace RevitSyncProp
 						{
 							// For a foreign config the date is dropped so that every parameter
 							// counts as never synced.
-							rec.lastSyncDate = Convert.ToDateTime(nameTypeTemp);
+							// Configs written before in the current culture are still read in it.
+							if (!DateTime.TryParseExact(nameTypeTemp, "G", CultureInfo.InvariantCulture, DateTimeStyles.None, out rec.lastSyncDate))
+								rec.lastSyncDate = Convert.ToDateTime(nameTypeTemp);
 						}
 						else
 						{
