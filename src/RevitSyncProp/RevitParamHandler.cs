@@ -567,7 +567,7 @@ namespace RevitSyncProp
                         {
                             paramConcatenatedUpdateTime = prec[prind].updated;
                         }
-                        if (!prec[prind].value.Equals(prec[prind + 1].value))
+                        if (!object.Equals(prec[prind].value, prec[prind + 1].value))
                         {
                             // A differing value only raises the flag when it would actually be
                             // written, that is when sync checking is off or the run is newer than
@@ -603,7 +603,7 @@ namespace RevitSyncProp
                         // and joins the rest with " | ". For example, {"A","B"} gives "A | B".
                         if (concatenatedStringSet.Count > 0)
                         {
-                            concatenatedStringSet.Add(prec[prind].value.ToString());
+                            concatenatedStringSet.Add(Convert.ToString(prec[prind].value));
                             String s = "";
                             foreach (string value_string in concatenatedStringSet)
                             {
@@ -628,7 +628,10 @@ namespace RevitSyncProp
                         else
                         {
                             value = prec[prind].value;
-                            paramConcatenatedUpdateTime = prec[prind].updated;
+                            if (prec[prind].updated > paramConcatenatedUpdateTime)
+                            {
+                                paramConcatenatedUpdateTime = prec[prind].updated;
+                            }
                         }
                         // The run's newest update time decides the skip. If it is not newer than
                         // the type's last sync date, nothing is written.
@@ -891,6 +894,7 @@ if (!groupTypeIsUnique)
                     {
                         _logWriter.WriteLine("ERROR: '" + record.tr.nameRevit + "', " + "value '" + record.pvalue + "' NOT written to element '" + record.fInst.Name + " (" + record.fInst.Id + ")' - Read-Only and no associated Family Parameter found!");
                         errorFlags.readOnly = true;
+                        famDoc.Close(false);
                         continue;
                     }
 
@@ -902,13 +906,14 @@ if (!groupTypeIsUnique)
                         // parameter associated with the nested one.
                         IList<Parameter> paramList = arrInst.GetParameters(assocParam.Definition.Name);
 
-                        // An ambiguous name is skipped, so paramList[0] below is only reached with
-                        // a count of at most one. A count of zero would throw.
+                        // An ambiguous name is skipped, and so is a name the top-level instance does
+                        // not have, e.g. a type parameter, so paramList[0] below always exists.
                         if (paramList.Count > 1)
                         {
                             _logWriter.WriteLine("ERROR: '" + record.tr.nameRevit + "' on element '" + record.fInst.Name + " (" + record.fInst.Id + ")' is ambiguous!");
                             continue;
                         }
+                        if (paramList.Count == 0) continue;
 
                         Parameter assocProxyParam = paramList[0];
                         using (TransactionGroup transactionGroup2 = new TransactionGroup(doc))
@@ -957,6 +962,7 @@ if (!groupTypeIsUnique)
                             }
                         }
                     }
+                    famDoc.Close(false);
 
                     if (!success) 
                     {
@@ -1026,8 +1032,9 @@ if (!groupTypeIsUnique)
                             String symbolName = "No";
                             String boundingBox = "No";
                             FamilyInstance assocInst = assocParam.Element as FamilyInstance;
-                            // Here assocInst is used without a null check, unlike in
-                            // handleDelayedFamilyInstanceParameters.
+                            // An association on an element that is no family instance, e.g. an
+                            // extrusion's material, has no symbol to compare.
+                            if (assocInst == null) continue;
                             if (mainInst.Symbol.Name == assocInst.Symbol.Name)
                             {
                                 symbolName = mainInst.Symbol.Name;
@@ -1045,6 +1052,7 @@ if (!groupTypeIsUnique)
                     }
                 }
             }
+            famDoc.Close(false);
 
             TaskDialog overView = new TaskDialog("Parameter associations");
             overView.MainContent = s.ToString();

@@ -241,7 +241,7 @@ namespace RevitValnevoPlugin.Tests
         {
             var m = new TestModel(
                 Element(40, "Family", "name=\"Door Family\"") +
-                Element(41, "FamilySymbol", "name=\"Door 90x210\" category=\"OST_Doors\" family=\"40\" bbox=\"0 0 0 3 0.5 7\"") +
+                Element(41, "FamilySymbol", "name=\"Door 90x210\" category=\"OST_Doors\" family=\"40\" bbox=\"0 0 0 3 0.5 7\"", Param("Door Finish", "Text", "white")) +
                 Element(42, "FamilyInstance", "name=\"Door 1\" category=\"OST_Doors\" type=\"41\" point=\"10 0 0\" bbox=\"10 0 0 13 0.5 7\"",
                     Param("Handle Finish", "Text", "steel")) +
                 Element(43, "Family", "name=\"Handle Family\"") +
@@ -250,13 +250,17 @@ namespace RevitValnevoPlugin.Tests
                     Param("Handle Finish", "Text", "steel", "readonly=\"true\" associated=\"Handle Finish\"")) +
                 // A second handle elsewhere in the door, whose parameter no host parameter drives.
                 Element(46, "FamilyInstance", "name=\"Handle 2\" category=\"OST_Doors\" type=\"44\" superComponent=\"42\" point=\"10.5 0 3.5\"",
-                    Param("Handle Finish", "Text", "steel", "readonly=\"true\"")));
-            string xml = Xml(m, "Handle Finish", 45, 46);
+                    Param("Handle Finish", "Text", "steel", "readonly=\"true\"")) +
+                // A third, driven by a type parameter of the door.
+                Element(47, "FamilyInstance", "name=\"Handle 3\" category=\"OST_Doors\" type=\"44\" superComponent=\"42\" point=\"11.5 0 3.5\"",
+                    Param("Handle Finish", "Text", "steel", "readonly=\"true\" associated=\"Door Finish\"")));
+            string xml = Xml(m, "Handle Finish", 45, 46, 47);
             string output = Run(m, d => { Load(d, xml); Ok(d); });
 
             Assert.Equal("v45", m.Value(45, "Handle Finish"));
             Assert.Equal("v45", m.Value(42, "Handle Finish"));
             Assert.Equal("steel", m.Value(46, "Handle Finish"));
+            Assert.Equal("steel", m.Value(47, "Handle Finish"));
             Assert.Contains("1 associated parameter(s) written.", output);
             Assert.Contains("no writeable associated parameter could be found", output);
         }
@@ -291,6 +295,22 @@ namespace RevitValnevoPlugin.Tests
             Assert.DoesNotContain("Synchronization complete", output);
             Assert.Null(m.Value(31, "FireRating"));
             Assert.False(File.Exists(Path.Combine(m.Dir, "model.desiteCfg.xml")));
+        }
+
+        [Fact]
+        public void AFailedLoadKeepsTheFileLoadedBefore()
+        {
+            var m = new TestModel(Walls);
+            string json = m.File_("export.json", "{\"proptypes\":{\"12\":{\"name\":\"FireRating\",\"type\":\"xs:string\"}}," +
+                "\"domains\":{\"geometry\":[{\"ID\":\"" + UniqueId(31) + "\",\"12\":\"F90\"}]}}");
+            string output = Run(m, d =>
+            {
+                Load(d, json);
+                foreach (string f in new[] { m.File_("other.json", "{}"), m.File_("bad.json", "x"), m.File_("export.txt", "") }) Load(d, f);
+                Ok(d);
+            });
+            Assert.Equal("F90", m.Value(31, "FireRating"));
+            Assert.DoesNotContain("type conversions", output);
         }
 
         [Fact]
@@ -376,6 +396,23 @@ namespace RevitValnevoPlugin.Tests
             Assert.Equal(0, update(10, false, selected));
             Assert.Equal(3, h.propParamsWritten);
             Assert.Equal(2, h.propElementsAffected);
+            h.Dispose();
+        }
+
+        [Fact]
+        public void UpdateElementTakesARunsNewestTimeAndANullLastValue()
+        {
+            var m = new TestModel(Walls);
+            RevitParamHandler h = Handler(m);
+            var flags = new ErrorFlags();
+            var selected = new Hashtable { { 1, Type(1, "FireRating", Autodesk.Revit.DB.ParameterType.Text) },
+                { 2, Type(2, "Width", Autodesk.Revit.DB.ParameterType.Length, "xs:double") } };
+            var table = new Dictionary<string, List<ParameterRecord>> { { "0", new List<ParameterRecord> {
+                Value(1, "A", 2023), Value(1, null, 2021), Value(2, 1.0, 2023, dtype.isDouble), Value(2, 2.0, 2021, dtype.isDouble) } } };
+
+            Assert.Equal(3, h.updateElement(m.Doc, m.Get(31), new List<object> { UniqueId(31), 0 }, table, selected, true, false, ref flags));
+            Assert.Equal("A", m.Value(31, "FireRating"));
+            Assert.Equal(2.0 * 3.2808399, m.Get(31).LookupParameter("Width").AsDouble(), 9);
             h.Dispose();
         }
 
