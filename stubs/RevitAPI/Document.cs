@@ -244,23 +244,28 @@ namespace Autodesk.Revit.DB
 
     public enum TransactionStatus { Uninitialized, Started, Committed, RolledBack }
 
-    /// <summary>Committing keeps the parameter values set since Start; RollBack restores them.</summary>
+    /// <summary>Committing keeps the parameter values set and the elements added or deleted since Start;
+    /// RollBack restores them.</summary>
     public class Transaction : IDisposable
     {
         protected Document _doc;
         protected string _name;
         int _mark = -1;
+        Dictionary<int, Element> _elements;
         TransactionStatus _status = TransactionStatus.Uninitialized;
         public Transaction(Document document) { _doc = document; }
         public Transaction(Document document, string name) { _doc = document; _name = name; }
-        public TransactionStatus Start() { _mark = _doc.Journal.Count; return _status = TransactionStatus.Started; }
+        public TransactionStatus Start() { _mark = _doc.Journal.Count; _elements = new Dictionary<int, Element>(_doc.Elements); return _status = TransactionStatus.Started; }
         public TransactionStatus Start(string name) { _name = name; return Start(); }
+        public TransactionStatus GetStatus() { return _status; }
         public TransactionStatus Commit() { return _status = TransactionStatus.Committed; }
         public TransactionStatus RollBack()
         {
             for (int i = _doc.Journal.Count - 1; i >= _mark; i--)
                 _doc.Journal[i].Key.Restore(_doc.Journal[i].Value);
             _doc.Journal.RemoveRange(_mark, _doc.Journal.Count - _mark);
+            foreach (Element e in _elements.Values) e.Deleted = false;
+            _doc.Elements = _elements;
             return _status = TransactionStatus.RolledBack;
         }
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
