@@ -220,14 +220,13 @@ namespace RevitGeometryImport
                             {
                                 foreach (ElementId existingRevitElementId in idMapFromRevit[cpObjectId])
                                 {
-                                    // An element is deleted before its replacement is created, so
-                                    // a later failure still leaves it removed. The ids are
-                                    // collected before the loop, so a cpID that appears twice in
-                                    // the file has its elements deleted on the first pass and is
-                                    // deleted again on the second.
+                                    // An element is deleted before its replacement is created; a
+                                    // later exception rolls the deletion back with the transaction.
                                     document.Delete(existingRevitElementId);
                                     logWriter.WriteLine("Deleted Object prior to re-import: " + cpObjectId);
                                 }
+                                // a cpID that appears twice in the file has its elements deleted only once
+                                idMapFromRevit.Remove(cpObjectId);
                             }
                         }
 
@@ -237,10 +236,11 @@ namespace RevitGeometryImport
 
                         // A null id means creation failed, so no parameters are written for that
                         // object.
-                        if (obj_revitID != null && objID_TO_ListOfPROP.ContainsKey(objId))
+                        if (obj_revitID != null)
                         {
                             Element objElement = document.GetElement(obj_revitID);
-                            List<PropertyRecord> theProperties = objID_TO_ListOfPROP[objId];
+                            // an object without <property> tags still gets its cpID
+                            List<PropertyRecord> theProperties = objID_TO_ListOfPROP.ContainsKey(objId) ? objID_TO_ListOfPROP[objId] : new List<PropertyRecord> { new PropertyRecord(idCpToName[objId]) };
                             foreach (PropertyRecord aProp in theProperties)
                             {
                                 param.setRevitParameter(document, objElement, aProp.tr, aProp.value, _type, /*showMessage*/ true, ref errorFlags);
@@ -270,15 +270,17 @@ namespace RevitGeometryImport
                 }
                 catch
                 {
-                    // on errors in the import, re-throw. In the finally block, the transaction is committed - 
-                    // process is interrupted without access to windows, so the calling method needs to handle this!
+                    // on errors in the import, roll back every change made so far, including objects deleted for
+                    // replacement, and re-throw - process is interrupted without access to windows, so the calling method needs to handle this!
+                    tx.RollBack();
                     throw;
                 }
                 finally
                 {
-                    // Runs on both success and exception, so every change made before a failure,
-                    // including objects deleted for replacement, is committed and not rolled back.
-                    tx.Commit();
+                    // Commits on success, after a cancel and on the early return; a rolled-back
+                    // transaction is not committed.
+                    if (tx.GetStatus() == TransactionStatus.Started)
+                        tx.Commit();
                 }
             }
         }

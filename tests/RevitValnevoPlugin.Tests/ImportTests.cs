@@ -208,7 +208,24 @@ namespace RevitValnevoPlugin.Tests
             Assert.Equal(2, Shapes(model).Count);
             Assert.All(firstIds, id => Assert.Null(model.Doc.GetElement(id)));
             Assert.Equal("F90", Value(Shape(model, "CP-1"), "FireRating"));
+            // An object without <property> keeps its cpID, so a later import can replace it.
+            Assert.Equal("CP-2", Value(Shape(model, "CP-2"), "cpID"));
             Assert.NotNull(model.Get(71));
+        }
+
+        [Fact]
+        public void ReplaceExistingTakesACpIdTwiceAndAFailedImportLeavesTheModelAsItWas()
+        {
+            var model = new TestModel(TestModel.Element(70, "DirectShape", "name=\"old\" category=\"OST_GenericModel\"", TestModel.Param("cpID", "Text", "CP-1")));
+            string objects = Obj(1, "A") + Obj(2, "B") + Data(1, Triangle, T(0, 1, 2)) + Data(2, Triangle, T(0, 1, 2));
+            // A coordinate that is no number fails the import after the old element was deleted.
+            Assert.ThrowsAny<Exception>(() => Import(model, Cpixml(objects + Obj(3, "C") + Data(3, "0 0 x", T(0, 0, 0))), false, false, true));
+            Assert.Equal("old", Shapes(model).Single().Name);
+
+            // k 2 maps to CP-1 too: both objects replace the old element.
+            Import(model, Cpixml(objects).Replace("\"CP-2\"", "\"CP-1\""), false, false, true);
+            Assert.Null(model.Get(70));
+            Assert.Equal(new[] { "A", "B" }, Shapes(model).Select(s => s.Name).OrderBy(x => x));
         }
 
         [Fact]
