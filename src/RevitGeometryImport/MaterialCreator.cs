@@ -107,14 +107,13 @@ namespace RevitGeometryImport {
                     int r = 255;
                     int g = 255;
                     int b = 255;
-                    // TryParse writes 0 on failure, so an unparsable channel becomes 0, not the
-                    // 255 default.
-                    int.TryParse(colNode.Attributes["r"].Value, out r);
-                    int.TryParse(colNode.Attributes["g"].Value, out g);
-                    int.TryParse(colNode.Attributes["b"].Value, out b);
-                    // The byte cast wraps out-of-range values rather than clamping, e.g. 300
-                    // becomes 44 and -1 becomes 255.
-                    Color c = new Color((byte)r, (byte)g, (byte)b);
+                    int parsed;
+                    // A missing or unparsable channel keeps the 255 default.
+                    if (int.TryParse(colNode.Attributes["r"]?.Value, out parsed)) r = parsed;
+                    if (int.TryParse(colNode.Attributes["g"]?.Value, out parsed)) g = parsed;
+                    if (int.TryParse(colNode.Attributes["b"]?.Value, out parsed)) b = parsed;
+                    // Out-of-range values are clamped, e.g. 300 becomes 255 and -1 becomes 0.
+                    Color c = new Color((byte)Math.Max(0, Math.Min(255, r)), (byte)Math.Max(0, Math.Min(255, g)), (byte)Math.Max(0, Math.Min(255, b)));
                     revitMaterial.Color = c;
                 }
 
@@ -151,8 +150,8 @@ namespace RevitGeometryImport {
             foreach (Autodesk.Revit.DB.Element e in col) {
                 Parameter cpIDParameter = e.LookupParameter("cpID");
                 if (cpIDParameter != null && cpIDParameter.HasValue) {
-                    // Two materials with the same cpID make Add throw here.
-                    _materialsDict.Add(cpIDParameter.AsString(), e.Id);
+                    // Of two materials with the same cpID, the later one is reused.
+                    _materialsDict[cpIDParameter.AsString()] = e.Id;
                 }
             }
         }

@@ -229,6 +229,15 @@ namespace RevitValnevoPlugin.Tests
         }
 
         [Fact]
+        public void AMissingOrUnreadableColourChannelKeepsTheDefault255()
+        {
+            var model = new TestModel("");
+            Import(model, Cpixml("<material ID=\"10\" name=\"M\"><diff r=\"x\" b=\"160\"/></material>" + Obj(1, "A") + Data(1, Triangle, T(0, 1, 2))));
+            Color c = Materials(model).Single().Color;
+            Assert.Equal(new byte[] { 255, 255, 160 }, new[] { c.Red, c.Green, c.Blue });
+        }
+
+        [Fact]
         public void ObjectsWithMissingAttributesGeometryOrTrianglesAreSkippedAndCounted()
         {
             var model = new TestModel("");
