@@ -183,7 +183,16 @@ namespace RevitGeometryImport
             // Every imported object becomes a DirectShape in the Generic Model category, tagged
             // with the external id so it can be traced back.
             DirectShape ds = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_GenericModel));
-            ds.SetShape(brepBuilder);
+            try
+            {
+                ds.SetShape(brepBuilder);
+            }
+            catch
+            {
+                // the empty element goes, so the fallback's element is the only one for this object
+                doc.Delete(ds.Id);
+                throw;
+            }
             ds.ApplicationId = "valnevo Revit Plugin";
             ds.ApplicationDataId = id;
             ds.Name = assertValidRevitObjectName(name);
@@ -386,7 +395,16 @@ namespace RevitGeometryImport
             ds.ApplicationId = "valnevo Revit Plugin";
             ds.ApplicationDataId = id;
             ds.Name = assertValidRevitObjectName(name);
-            ds.SetShape(tsBuilderResult.GetGeometricalObjects());
+            try
+            {
+                ds.SetShape(tsBuilderResult.GetGeometricalObjects());
+            }
+            catch
+            {
+                // the empty element goes, as the object is counted as skipped
+                doc.Delete(ds.Id);
+                throw;
+            }
             if (solid)
             {
                 _stats.solidTess++;
