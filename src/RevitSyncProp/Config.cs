@@ -116,20 +116,20 @@ namespace RevitSyncProp
 
 						rec.nameRevit = reader.GetAttribute("asRevitParam");
                         
-						String nameTypeTemp = reader.GetAttribute("asRevitParamType");
-						if (nameTypeTemp != null)
+						String attributeValue = reader.GetAttribute("asRevitParamType");
+						if (attributeValue != null)
 						{
-							rec.typeRevit = RevitTypes.getTypeByName(nameTypeTemp);
+							rec.typeRevit = RevitTypes.getTypeByName(attributeValue);
 						}
 						else
 						{
 							rec.typeRevit = RevitValnevoPlugin.Utility.xsToRevitType(rec.typeDesite); //legacy
 						}
 
-						nameTypeTemp = reader.GetAttribute("synchronize"); 
-						if (nameTypeTemp != null)
+						attributeValue = reader.GetAttribute("synchronize"); 
+						if (attributeValue != null)
 						{
-							rec.synchronize = System.Xml.XmlConvert.ToBoolean(nameTypeTemp);
+							rec.synchronize = System.Xml.XmlConvert.ToBoolean(attributeValue);
 						}
 						else
 						{
@@ -138,14 +138,14 @@ namespace RevitSyncProp
 
 						}
 
-						nameTypeTemp = reader.GetAttribute("lastSynchronized"); 
-						if ((nameTypeTemp != null)&&(!foreignConfig))
+						attributeValue = reader.GetAttribute("lastSynchronized"); 
+						if ((attributeValue != null)&&(!foreignConfig))
 						{
 							// For a foreign config the date is dropped so that every parameter
 							// counts as never synced.
 							// Configs written before in the current culture are still read in it.
-							if (!DateTime.TryParseExact(nameTypeTemp, "G", CultureInfo.InvariantCulture, DateTimeStyles.None, out rec.lastSyncDate))
-								rec.lastSyncDate = Convert.ToDateTime(nameTypeTemp);
+							if (!DateTime.TryParseExact(attributeValue, "G", CultureInfo.InvariantCulture, DateTimeStyles.None, out rec.lastSyncDate))
+								rec.lastSyncDate = Convert.ToDateTime(attributeValue);
 						}
 						else
 						{

@@ -288,26 +288,26 @@ namespace RevitSyncProp
                 NumberStyles styles = (NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowCurrencySymbol);
                 decimal dtemp;
 
-                CultureInfo perferedCulture;
+                CultureInfo preferredCulture;
                 // A dot selects invariant parsing and anything else is read as German style. This
                 // makes "1,5" come out as 1.5, but a de-DE string such as "1.234,5" is read
                 // invariantly.
                 if (pvalue.ToString().Contains("."))
                 {
-                    perferedCulture = CultureInfo.InvariantCulture;
+                    preferredCulture = CultureInfo.InvariantCulture;
                 }
                 else
                 {
-                    perferedCulture = CultureInfo.CreateSpecificCulture("de-DE");
+                    preferredCulture = CultureInfo.CreateSpecificCulture("de-DE");
                 }
-                if (decimal.TryParse(pvalue.ToString(), styles, perferedCulture, out dtemp))
+                if (decimal.TryParse(pvalue.ToString(), styles, preferredCulture, out dtemp))
                 {
                     dval = (double)dtemp;
                 }
                 else
                 {
-                    perferedCulture = CultureInfo.CurrentCulture;
-                    if (decimal.TryParse(pvalue.ToString(), styles, perferedCulture, out dtemp))
+                    preferredCulture = CultureInfo.CurrentCulture;
+                    if (decimal.TryParse(pvalue.ToString(), styles, preferredCulture, out dtemp))
                     {
                         dval = (double)dtemp;
                     }

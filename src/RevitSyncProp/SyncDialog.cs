@@ -125,9 +125,9 @@ namespace RevitSyncProp
             buttonRefresh.Enabled = false;
             buttonBrowseFileDb.Enabled = false;
 
-            bool flag = _synchronizer.synchronize(dataGridView1, progressBar1,
+            bool synchronized = _synchronizer.synchronize(dataGridView1, progressBar1,
                 checkBoxUpdateOnlyNewer.Checked, checkBoxCreateParameters.Checked);
-            if (flag)
+            if (synchronized)
             {
                 // The settings are saved only after a successful synchronize, next to the model
                 // file, so the next opening of this model restores them.

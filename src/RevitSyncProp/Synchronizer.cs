@@ -287,7 +287,7 @@ namespace RevitSyncProp
             if (this._syncFileName == "")
                 return false;
 
-            var ErrorFlags = new ErrorFlags();
+            var errorFlags = new ErrorFlags();
 
             var appName = this._uiApp.Application.VersionName + "; " + this._uiApp.Application.VersionBuild;
 
@@ -365,10 +365,9 @@ namespace RevitSyncProp
                     parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,sValue,Created,Updated," + (int)dtype.isString + " FROM PropertyString ORDER BY TypeID;"));
                     parameters.AddRange(sqliteReader.sendListQuery("SELECT ObjIndex,TypeID,uValue,Created,Updated," + (int)dtype.isURI + " FROM PropertyURI ORDER BY TypeID;"));
 
-                    int ParamsFetched = parameters.Count;
                     // The maximum counts flat values, not rows, so the loop adds 6 per row; rows with
                     // a null value skip that step, so the bar stops short of full.
-                    progressBar.Maximum = ParamsFetched;
+                    progressBar.Maximum = parameters.Count;
                     progressBar.Value = 0;
                     progressBar.Visible = true;
 
@@ -430,13 +429,12 @@ namespace RevitSyncProp
                     {
                         foreach (XmlNode IDMap in IDMapping.ChildNodes)
                         {
-                            string elementID = IDMap.Attributes["k"].InnerText;
-                            string elementIdx = IDMap.Attributes["v"].InnerText;
+                            string elementIdx = IDMap.Attributes["k"].InnerText;
+                            string elementID = IDMap.Attributes["v"].InnerText;
 
-                            // Stored as index then id, the reverse of the pair order added in the
-                            // JSON path below.
-                            attObjectList.Add(elementIdx);
+                            // Stored as id then index, the pair order of the other paths.
                             attObjectList.Add(elementID);
+                            attObjectList.Add(elementIdx);
                         }
                     }
 
@@ -613,7 +611,7 @@ namespace RevitSyncProp
                         try
                         {
                             result = revitParamHandler.updateElement(_doc, e, attObjectList, objectIDs, selected,
-                                updateOnlyNewer, createParameters, ref ErrorFlags);
+                                updateOnlyNewer, createParameters, ref errorFlags);
                         }
                         catch (Exception ex)
                         {
@@ -654,16 +652,16 @@ namespace RevitSyncProp
 
                 foreach (string uniqueId in UniqueIDs_Groups)
                 {
-                    Element e = _doc.GetElement(uniqueId) as Group;
+                    Group group = _doc.GetElement(uniqueId) as Group;
 
-                    if (e == null)
+                    if (group == null)
                     {
                         _logWriter.WriteLine("ERROR: Failed to fetch group! - " + uniqueId);
                     }
                     else
                     {
-                        revitParamHandler.updateGroup(_doc, (Group)e, attObjectList, objectIDs, selected,
-                            updateOnlyNewer, createParameters, ref ErrorFlags);
+                        revitParamHandler.updateGroup(_doc, group, attObjectList, objectIDs, selected,
+                            updateOnlyNewer, createParameters, ref errorFlags);
 
                         progressBar.Value = progressBar.Value + 1;
                     }
@@ -682,7 +680,7 @@ namespace RevitSyncProp
                 _logWriter.WriteLine("NESTED FAMILY INSTANCE PARAMETERS");
                 _logWriter.WriteLine("--");
 
-                revitParamHandler.handleDelayedFamilyInstanceParameters(_doc, ref ErrorFlags);
+                revitParamHandler.handleDelayedFamilyInstanceParameters(_doc, ref errorFlags);
 
                 _logWriter.WriteLine(revitParamHandler.propAssociatedParamsWritten + " associated parameters written");
                 _logWriter.WriteLine("--");
@@ -699,7 +697,7 @@ namespace RevitSyncProp
             progressBar.Visible = false;
             progressBar.Value = 0;
 
-            this.showCompletionMessageBox(revitParamHandler.propParamsWritten, revitParamHandler.propElementsAffected, revitParamHandler.propAssociatedParamsWritten, ErrorFlags);
+            this.showCompletionMessageBox(revitParamHandler.propParamsWritten, revitParamHandler.propElementsAffected, revitParamHandler.propAssociatedParamsWritten, errorFlags);
             
             // update sync date
             this.updateLastSyncDate();
