@@ -435,9 +435,9 @@ namespace RevitGeometryImport
             }
             else
             {
-                XmlNodeList node = possiblyT.ChildNodes;
+                XmlNodeList children = possiblyT.ChildNodes;
 
-                foreach (XmlNode child in node)
+                foreach (XmlNode child in children)
                 {
                     handleTrianglesRecursively(child, tsBuilder, matId);
                 }

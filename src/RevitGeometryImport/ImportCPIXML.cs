@@ -36,27 +36,27 @@ namespace RevitGeometryImport
                 tx.Start();
                 try
                 {
-                    XmlDocument _xmlDoc = new XmlDocument();
+                    XmlDocument xmlDoc = new XmlDocument();
                     // reads the entire CPIXML file into memory
-                    _xmlDoc.Load(filename);
+                    xmlDoc.Load(filename);
 
                     // read idMapping section
-                    XmlNodeList _idMap = _xmlDoc.GetElementsByTagName("IDMapping");
+                    XmlNodeList idMappingNodes = xmlDoc.GetElementsByTagName("IDMapping");
                     // Exactly one IDMapping section is required. A missing or duplicated section
                     // ends the import; the finally block still commits the empty transaction.
-                    if( _idMap.Count != 1 )
+                    if( idMappingNodes.Count != 1 )
                     {
                         Output.box("No <IDMapping> tag found - the file does not seem to be a CPIXML file!", "Output::box");
                         return;
                     }
 
-                    XmlNode _nrXmlNode = _idMap.Item(0);
-                    XmlNodeList _alID = _nrXmlNode.ChildNodes;
+                    XmlNode idMappingNode = idMappingNodes.Item(0);
+                    XmlNodeList idNodes = idMappingNode.ChildNodes;
 
                     Dictionary<string, string> idCpToName
                         = new Dictionary<string, string>();
 
-                    foreach (XmlNode chNod in _alID)
+                    foreach (XmlNode chNod in idNodes)
                     {
                         if (chNod.Name == "ID")
                         {
@@ -71,7 +71,7 @@ namespace RevitGeometryImport
                     // read data3D section (1 each for each Object3D)
                     Dictionary<string, XmlNode> data3DpcIdToNode
                         = new Dictionary<string, XmlNode> ();
-                    XmlNodeList data3D = _xmlDoc.GetElementsByTagName("data3D");
+                    XmlNodeList data3D = xmlDoc.GetElementsByTagName("data3D");
                     foreach (XmlNode data3d in data3D)
                     {
                         // Empty data3D tags are left out, so their objects are counted as having
@@ -89,29 +89,28 @@ namespace RevitGeometryImport
 
                     if(importProperties)
                     {
-                        XmlNodeList _alProperties = _xmlDoc.GetElementsByTagName("property");
-                        foreach (XmlNode aProperty in _alProperties)
+                        XmlNodeList propertyNodes = xmlDoc.GetElementsByTagName("property");
+                        foreach (XmlNode aProperty in propertyNodes)
                         {
                             // get a PropertyRecord from this property
                             var aPropertyRecord = new PropertyRecord(aProperty);
-                            string _objectID = aProperty.Attributes["refID"].Value;
+                            string objectId = aProperty.Attributes["refID"].Value;
 
-                            var thePropertiesForThisObjectID =
-                                new List<PropertyRecord>();
-                            if (objID_TO_ListOfPROP.ContainsKey(_objectID))
+                            List<PropertyRecord> thePropertiesForThisObjectID;
+                            if (objID_TO_ListOfPROP.ContainsKey(objectId))
                             {
-                                thePropertiesForThisObjectID = objID_TO_ListOfPROP[_objectID];
+                                thePropertiesForThisObjectID = objID_TO_ListOfPROP[objectId];
                             }
                             else
                             {
                                 thePropertiesForThisObjectID = new List<PropertyRecord>();
                                 // add name (cpID) property - hm - well, who knows what is in the term dictionary - we override it probably ...
-                                thePropertiesForThisObjectID.Add(new PropertyRecord(idCpToName[_objectID]));
-                                objID_TO_ListOfPROP.Add(_objectID, thePropertiesForThisObjectID);
+                                thePropertiesForThisObjectID.Add(new PropertyRecord(idCpToName[objectId]));
+                                objID_TO_ListOfPROP.Add(objectId, thePropertiesForThisObjectID);
                             }
                             thePropertiesForThisObjectID.Add(aPropertyRecord);
                         }
-                        logWriter.WriteLine("Finished reading Properties; " + _alProperties.Count + " <property> tags found.");
+                        logWriter.WriteLine("Finished reading Properties; " + propertyNodes.Count + " <property> tags found.");
                     }
                     else
                     {
@@ -129,7 +128,7 @@ namespace RevitGeometryImport
                     RevitParamHandler param = new RevitParamHandler(ui.getUiApp(), logWriter);
                     ErrorFlags errorFlags = new ErrorFlags();
                     // Every property value is written with string type.
-                    dtype _type = dtype.isString;
+                    dtype valueType = dtype.isString;
 
 
 
@@ -152,17 +151,17 @@ namespace RevitGeometryImport
                     MaterialCreator materialCreator = null;
                     if(importMaterials)
                     {
-                        materialCreator = new MaterialCreator(document, _xmlDoc, idCpToName);
+                        materialCreator = new MaterialCreator(document, xmlDoc, idCpToName);
                     }
-                    XmlNodeList _alObject3D = _xmlDoc.GetElementsByTagName("object3D");
-                    int totalNrObjects = _alObject3D.Count;
+                    XmlNodeList object3DNodes = xmlDoc.GetElementsByTagName("object3D");
+                    int totalNrObjects = object3DNodes.Count;
                     logWriter.WriteLine("Processing " + totalNrObjects + " <object3D> tags");
                     ui.setProgressMaximum(totalNrObjects);
                     int currentObj = 1;
                     int noData3dCount = 0;
                     bool cancelled = false;
 
-                    foreach (XmlNode obj3D in _alObject3D)
+                    foreach (XmlNode obj3D in object3DNodes)
                     {
                         // Cancelling stops before the next object. Objects already created stay
                         // and are committed.
@@ -231,7 +230,7 @@ namespace RevitGeometryImport
                         }
 
                         ElementId obj_revitID = objCreator.createObjectFromCpixmlNode(
-                                  document, _xmlDoc, data3DpcIdToNode[objId],
+                                  document, xmlDoc, data3DpcIdToNode[objId],
                                   idCpToName[objId], objNa, matRevitID);
 
                         // A null id means creation failed, so no parameters are written for that
@@ -243,7 +242,7 @@ namespace RevitGeometryImport
                             List<PropertyRecord> theProperties = objID_TO_ListOfPROP.ContainsKey(objId) ? objID_TO_ListOfPROP[objId] : new List<PropertyRecord> { new PropertyRecord(idCpToName[objId]) };
                             foreach (PropertyRecord aProp in theProperties)
                             {
-                                param.setRevitParameter(document, objElement, aProp.tr, aProp.value, _type, /*showMessage*/ true, ref errorFlags);
+                                param.setRevitParameter(document, objElement, aProp.tr, aProp.value, valueType, /*createNewParameter*/ true, ref errorFlags);
                             }
                         }
                         ui.setProgressValue(currentObj++);
@@ -429,8 +428,8 @@ namespace RevitGeometryImport
                 char c = '\u00A0';
                 // Spaces become non-breaking spaces and backslashes get spaces around them, so the
                 // command link text can wrap at path separators and not inside names.
-                string _escLogFileName = logFileName.Replace(' ', c).Replace("\\", " \\ ");
-                messageBox.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "See log for details", _escLogFileName);
+                string escapedLogFileName = logFileName.Replace(' ', c).Replace("\\", " \\ ");
+                messageBox.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "See log for details", escapedLogFileName);
                 messageBox.CommonButtons = TaskDialogCommonButtons.Close;
             }
 
