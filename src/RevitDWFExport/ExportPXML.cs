@@ -38,7 +38,6 @@ namespace RevitDWFExport
 
             if (p.propertyValue == null || p.propertyValue.Length <= 0)
             {
-                p = null;
                 return null;
             }
             else if (pt.dataType == "xs:double" || pt.dataType == "xs:float")
@@ -143,7 +142,6 @@ namespace RevitDWFExport
                         p_mat.objID = el.Id.IntegerValue;
                         p_mat.typeID = ptMat.id;
 
-                        p_mat.objID = el.Id.IntegerValue;
                         if (countMatIds == 1)
                         {
                             foreach (ElementId id in elMatIds)

@@ -96,8 +96,8 @@ namespace RevitDWFExport
             {
                 return __dummy_propertyType;
             }
-            BuiltInParameterGroup rrr = parameter.Definition.ParameterGroup;
-            string groupString = rrr.ToString();
+            BuiltInParameterGroup parameterGroup = parameter.Definition.ParameterGroup;
+            string groupString = parameterGroup.ToString();
             // The data type is part of the key, so two parameters with the same group and name but
             // different storage become separate types.
             string xsDatatype = getXsByStorageTypeAndParameterType(parameter.StorageType, parameter.Definition.ParameterType);
@@ -117,7 +117,7 @@ namespace RevitDWFExport
                 p.group = groupString;
                 // The cache key uses the enum name of the group, while the label written out is
                 // the display text for that group.
-                p.groupLabel = LabelUtils.GetLabelFor((BuiltInParameterGroup)parameter.Definition.ParameterGroup);
+                p.groupLabel = LabelUtils.GetLabelFor(parameterGroup);
                 p.name = parameter.Definition.Name;
                 p.dataType = xsDatatype;
                 // The unit is recorded only when the type is first created; later parameters that
