@@ -224,8 +224,8 @@ namespace Autodesk.Revit.DB
 
     public class FamilyManager
     {
-        internal FamilyParameterSet Parameters_ = new FamilyParameterSet();
-        public FamilyParameterSet Parameters { get { return Parameters_; } }
+        internal FamilyParameterSet _parameters = new FamilyParameterSet();
+        public FamilyParameterSet Parameters { get { return _parameters; } }
     }
 
     public class FamilyParameterSet : IEnumerable<FamilyParameter>

@@ -55,7 +55,7 @@ namespace RevitValnevoPlugin.Tests
         /// <summary>Runs the import as the dialog's OK button does, with a dialog that is not shown; gives the console output.</summary>
         static string Import(TestModel m, string cpixml, bool materials = true, bool properties = true, bool replace = false)
         {
-            string file = m.File_("import.cpixml", cpixml);
+            string file = m.WriteFile("import.cpixml", cpixml);
             var log = new LogWriter(m.Doc.PathName, file, "test", "Geometry Import", true);
             try { return Ui.CaptureConsole(() => ImportCPIXML.importCpixmlFile(file, m.Doc, materials, properties, replace, log, new ImportDialog(m.CommandData))); }
             finally { log.close(); }
@@ -78,7 +78,7 @@ namespace RevitValnevoPlugin.Tests
         public void ImportButtonCreatesShapesMaterialsAndParametersWithALogBesideTheModel()
         {
             var model = new TestModel("");
-            string file = model.File_("import.cpixml", Cpixml(Mat(10, "Concrete") + Mat(11, "Glass", "90", "1", "0")
+            string file = model.WriteFile("import.cpixml", Cpixml(Mat(10, "Concrete") + Mat(11, "Glass", "90", "1", "0")
                 + Obj(1, "Wall 1") + Obj(2, "Column", 11) + Data(1, Triangle, T(0, 1, 2)) + Data(2, Tetra, TetraFaces)
                 + Prop(1, "FireRating", "xs:string", "F90") + Prop(2, "Weight", "xs:double", "12.5")));
             Result result = Result.Failed;

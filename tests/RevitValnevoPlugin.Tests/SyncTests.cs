@@ -21,7 +21,7 @@ namespace RevitValnevoPlugin.Tests
             Element(32, "Element", "name=\"Wall 2\" category=\"OST_Walls\"",
                 Param("FireRating", "Text", null) + Param("Structural", "YesNo", "0"));
 
-        static string Guid_(int id) { return Utility.UniqueID_to_GUID(UniqueId(id)); }
+        static string ElementGuid(int id) { return Utility.UniqueID_to_GUID(UniqueId(id)); }
 
         /// <summary>A database as the exporting application writes it; values: {table, objIndex, typeId, value, updated}.</summary>
         static string Db(TestModel m, object[][] types, object[][] ids, params object[][] values)
@@ -83,7 +83,7 @@ namespace RevitValnevoPlugin.Tests
             string db = Db(m,
                 new[] { new object[] { 1, "FireRating", "xs:string" }, new object[] { 2, "Thickness", "xs:double" },
                         new object[] { 3, "Structural", "xs:boolean" }, new object[] { 4, "Old", "deleted" } },
-                new[] { new object[] { UniqueId(31), 0 }, new object[] { "{" + Guid_(32) + "}", 1 } },
+                new[] { new object[] { UniqueId(31), 0 }, new object[] { "{" + ElementGuid(32) + "}", 1 } },
                 new object[] { "String", 0, 1, "F90", null }, new object[] { "Double", 0, 2, 0.3, null },
                 new object[] { "Bool", 1, 3, 1, "2021-05-01 12:00:00" });
             string[] names = null;
@@ -109,10 +109,10 @@ namespace RevitValnevoPlugin.Tests
         public void RepositoryXmlValuesAreWrittenThroughTheDialog()
         {
             var m = new TestModel(Walls);
-            string xml = m.File_("export.prjGEO.xml", "<cpxml><repository><propertyTypeSection>" +
+            string xml = m.WriteFile("export.prjGEO.xml", "<cpxml><repository><propertyTypeSection>" +
                 "<t key=\"5\" name=\"FireRating\" datatype=\"xs:string\"/><t key=\"6\" name=\"Structural\" datatype=\"xs:boolean\"/>" +
                 "<t key=\"7\" name=\"Cost\" datatype=\"xs:double\"/><t key=\"8\" name=\"Gone\" datatype=\"deleted\"/></propertyTypeSection>" +
-                "<IDMapping><ID k=\"1\" v=\"" + Utility.GUID_to_IFCGUID(Guid_(31)) + "\"/></IDMapping><propertySection>" +
+                "<IDMapping><ID k=\"1\" v=\"" + Utility.GUID_to_IFCGUID(ElementGuid(31)) + "\"/></IDMapping><propertySection>" +
                 "<p refType=\"5\" refID=\"1\">F60</p><p refType=\"6\" refID=\"1\">true</p><p refType=\"7\" refID=\"1\">12,5</p>" +
                 "</propertySection></repository></cpxml>");
             string[] names = null;
@@ -132,7 +132,7 @@ namespace RevitValnevoPlugin.Tests
             var m = new TestModel(Walls);
             string json = Path.Combine(m.Dir, "export.json");
             File.WriteAllText(json, "{\"proptypes\":{\"12\":{\"name\":\"FireRating\",\"type\":\"xs:string\"},\"13\":{\"name\":\"Rating\",\"type\":\"xs:long\"}}," +
-                "\"domains\":{\"geometry\":[{\"ID\":\"" + Guid_(31) + "\",\"Name\":\"Wall 1\",\"12\":\"Brandwand \u00e4\",\"13\":5}]}}",
+                "\"domains\":{\"geometry\":[{\"ID\":\"" + ElementGuid(31) + "\",\"Name\":\"Wall 1\",\"12\":\"Brandwand \u00e4\",\"13\":5}]}}",
                 Encoding.GetEncoding(1252));
             string output = Run(m, d => { Load(d, json); d.checkBoxCreateParameters.Checked = false; Ok(d); });
 
@@ -204,7 +204,7 @@ namespace RevitValnevoPlugin.Tests
             foreach (int e in elements) x.Append("<ID k=\"" + e + "\" v=\"" + UniqueId(e) + "\"/>");
             x.Append("</IDMapping><propertySection>");
             foreach (int e in elements) x.Append("<p refType=\"1\" refID=\"" + e + "\">v" + e + "</p>");
-            return m.File_("export.xml", x.Append("</propertySection></repository></x>").ToString());
+            return m.WriteFile("export.xml", x.Append("</propertySection></repository></x>").ToString());
         }
 
         [Fact]
@@ -271,8 +271,8 @@ namespace RevitValnevoPlugin.Tests
             var m = new TestModel(Walls);
             string db = Path.Combine(m.Dir, "other.db");
             using (var c = new SQLiteConnection("Data Source=" + db)) { c.Open(); Exec(c, "CREATE TABLE Something(Id INTEGER)"); }
-            string json = m.File_("other.json", "{\"domains\":{}}");
-            string txt = m.File_("export.txt", "FireRating");
+            string json = m.WriteFile("other.json", "{\"domains\":{}}");
+            string txt = m.WriteFile("export.txt", "FireRating");
             string xml = Xml(m, "FireRating", 31);
             var loaded = new List<string>();
             string output = Run(m, d =>
@@ -301,12 +301,12 @@ namespace RevitValnevoPlugin.Tests
         public void AFailedLoadKeepsTheFileLoadedBefore()
         {
             var m = new TestModel(Walls);
-            string json = m.File_("export.json", "{\"proptypes\":{\"12\":{\"name\":\"FireRating\",\"type\":\"xs:string\"}}," +
+            string json = m.WriteFile("export.json", "{\"proptypes\":{\"12\":{\"name\":\"FireRating\",\"type\":\"xs:string\"}}," +
                 "\"domains\":{\"geometry\":[{\"ID\":\"" + UniqueId(31) + "\",\"12\":\"F90\"}]}}");
             string output = Run(m, d =>
             {
                 Load(d, json);
-                foreach (string f in new[] { m.File_("other.json", "{}"), m.File_("bad.json", "x"), m.File_("export.txt", "") }) Load(d, f);
+                foreach (string f in new[] { m.WriteFile("other.json", "{}"), m.WriteFile("bad.json", "x"), m.WriteFile("export.txt", "") }) Load(d, f);
                 Ok(d);
             });
             Assert.Equal("F90", m.Value(31, "FireRating"));
@@ -318,7 +318,7 @@ namespace RevitValnevoPlugin.Tests
         {
             var m = new TestModel(Walls);
             string xml = Xml(m, "FireRating", 31);
-            string other = m.File_("other.desiteCfg.xml", "<desiteCfg><desiteDB>" + Path.Combine(m.Dir, "elsewhere.db") + "</desiteDB>" +
+            string other = m.WriteFile("other.desiteCfg.xml", "<desiteCfg><desiteDB>" + Path.Combine(m.Dir, "elsewhere.db") + "</desiteDB>" +
                 "<syncOnlyNewer>1</syncOnlyNewer><createParameters>0</createParameters><Parameters>" +
                 "<Parameter datatype=\"xs:string\" asRevitParam=\"Comments\" asRevitParamType=\"Text\" synchronize=\"0\" lastSynchronized=\"" + new DateTime(2020, 1, 2) + "\">FireRating</Parameter>" +
                 "<Parameter datatype=\"double\" asRevitParam=\"Thick\">Thickness</Parameter></Parameters></desiteCfg>");
@@ -369,7 +369,7 @@ namespace RevitValnevoPlugin.Tests
             var length = Type(2, "Width", Autodesk.Revit.DB.ParameterType.Length, "xs:double");
             var selected = new Hashtable { { 1, text }, { 2, length } };
             // Wall 1 is found twice, by UniqueId and by IFC GUID; Wall 2 by GUID.
-            var ids = new List<object> { "a/" + UniqueId(31), 0, Guid_(32), 1, Utility.GUID_to_IFCGUID(Guid_(31)), 2 };
+            var ids = new List<object> { "a/" + UniqueId(31), 0, ElementGuid(32), 1, Utility.GUID_to_IFCGUID(ElementGuid(31)), 2 };
             var table = new Dictionary<string, List<ParameterRecord>>
             {
                 { "0", new List<ParameterRecord> { Value(1, "A", 2023), Value(1, "B", 2021), Value(1, "", 2021), Value(1, "A", 2021) } },

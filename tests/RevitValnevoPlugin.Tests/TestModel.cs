@@ -28,7 +28,7 @@ namespace RevitValnevoPlugin.Tests
             CommandData = new ExternalCommandData(new UIApplication(app) { ActiveUIDocument = new UIDocument(Doc) });
         }
 
-        public string File_(string name, string content)
+        public string WriteFile(string name, string content)
         {
             string path = Path.Combine(Dir, name);
             File.WriteAllText(path, content);
